@@ -56,7 +56,6 @@ namespace SAP.Middleware.Connector
         }
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
     public class RfcServerFunctionAttribute : Attribute
     {
         public string Name { get; set; }
@@ -262,10 +261,8 @@ namespace SAP.Middleware.Connector
         private static string Dispatch(RfcFunction function)
         {
             string name = function.GetValue("FUNCTION").ToString();
-            RfcServerContextInfo info = new RfcServerContextInfo();
-            info.FunctionName = name;
-            info.SystemAttributes = new RfcSystemAttributes();
-            info.SystemAttributes.SystemID = function.GetValueOrDefault("SYSID") as string;
+            RfcSystemAttributes caller = new RfcSystemAttributes { SystemID = function.GetValueOrDefault("SYSID") as string };
+            RfcServerContextInfo info = new RfcServerContextInfo { FunctionName = name, SystemAttributes = caller };
             RfcServer server;
             lock (started)
             {
@@ -316,10 +313,7 @@ namespace SAP.Middleware.Connector
             {
                 if (handler != null)
                 {
-                    RfcServerErrorEventArgs args = new RfcServerErrorEventArgs();
-                    args.Error = error;
-                    args.ServerContextInfo = info;
-                    handler(this, args);
+                    handler(this, new RfcServerErrorEventArgs { Error = error, ServerContextInfo = info });
                 }
             }
             catch (Exception ex)

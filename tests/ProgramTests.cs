@@ -44,6 +44,14 @@ public class ProgramTests
     }
 
     [Fact]
+    public void IDocIsShown()
+    {
+        Call("{\"FUNCTION\":\"IDOC_INBOUND_ASYNCHRONOUS\",\"TID\":\"0A1B2C3D\",\"EDI_DC40\":[{\"DOCNUM\":\"0000000000001234\"}],"
+            + "\"EDI_DD40\":[{\"SDATA\":\"E1MARAM 4711\"},{\"SDATA\":\"E1MAKTM Bolt\"}]}");
+        Assert.Contains("IDoc 0000000000001234: E1MARAM 4711 | E1MAKTM Bolt", output.ToString());
+    }
+
+    [Fact]
     public void TidHandlerRules()
     {
         SapncoTidHandler handler = new SapncoTidHandler();

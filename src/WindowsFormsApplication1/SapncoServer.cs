@@ -32,6 +32,10 @@ namespace WindowsFormsApplication1
 
         private void SAPServerHandler_IDocEndReceiveCompleteEvent(Dictionary<string, List<string>> diclist)
         {
+            foreach (KeyValuePair<string, List<string>> idoc in diclist)
+            {
+                Console.WriteLine(String.Format("IDoc {0}: {1}", idoc.Key, String.Join(" | ", idoc.Value)));
+            }
         }
 
         private static void OnRfcServerError(Object server, RfcServerErrorEventArgs errorEventData)

@@ -12,5 +12,6 @@ internal class CustomRFCServerListener
     [RfcServerFunction(Name = "Z_FUNCTION_TO_LISTEN_TO")]
     public static void ZfunctionToListenTo(RfcServerContext myServerContext, IRfcFunction myFunction)
     {
+        new CustomRFCServerListener().WriteReply(myServerContext, myFunction.ToString());
     }
 }

@@ -52,6 +52,13 @@ public class ProgramTests
     }
 
     [Fact]
+    public void ListenerWritesTheCall()
+    {
+        Call("{\"FUNCTION\":\"Z_FUNCTION_TO_LISTEN_TO\",\"PARTNER\":\"0815\",\"TEXT\":\"hello\"}");
+        Assert.Contains("\"PARTNER\":\"0815\",\"TEXT\":\"hello\"", output.ToString());
+    }
+
+    [Fact]
     public void TidHandlerRules()
     {
         SapncoTidHandler handler = new SapncoTidHandler();

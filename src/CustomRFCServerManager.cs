@@ -9,7 +9,11 @@ internal class CustomRFCServerManager
     {
         Type[] serverFunctions = new Type[] { typeof(CustomRFCServerListener) };
         SAPConfig sapConfig = new SAPConfig();
-        _sapHost = RfcServerManager.GetServer(sapConfig.GetParameters("NCO_Server2"), serverFunctions);
+        RfcConfigParameters parameters = sapConfig.GetParameters("NCO_Server2");
+        parameters.Add("PROGRAM_ID", "NCO_Server2");
+        parameters.Add("GWSERV", "sapgw" + parameters["SYSNR"]);
+        parameters.Add("REPOSITORY_DESTINATION", "105");
+        _sapHost = RfcServerManager.GetServer(parameters, serverFunctions);
         _sapHost.Start();
     }
 }

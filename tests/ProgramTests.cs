@@ -46,9 +46,11 @@ public class ProgramTests
     [Fact]
     public void IDocIsShown()
     {
-        Call("{\"FUNCTION\":\"IDOC_INBOUND_ASYNCHRONOUS\",\"TID\":\"0A1B2C3D\",\"EDI_DC40\":[{\"DOCNUM\":\"0000000000001234\"}],"
-            + "\"EDI_DD40\":[{\"SDATA\":\"E1MARAM 4711\"},{\"SDATA\":\"E1MAKTM Bolt\"}]}");
-        Assert.Contains("IDoc 0000000000001234: E1MARAM 4711 | E1MAKTM Bolt", output.ToString());
+        Call("{\"FUNCTION\":\"IDOC_INBOUND_ASYNCHRONOUS\",\"TID\":\"0A1B2C3D\",\"IDOC_CONTROL_REC_40\":[{\"DOCNUM\":\"1234\"},{\"DOCNUM\":\"1235\"}],"
+            + "\"IDOC_DATA_REC_40\":[{\"DOCNUM\":\"1234\",\"SDATA\":\"E1MARAM 4711\"},{\"DOCNUM\":\"1234\",\"SDATA\":\"E1MAKTM Bolt\"},"
+            + "{\"DOCNUM\":\"1235\",\"SDATA\":\"E1MARAM 4712\"}]}");
+        Assert.Contains("IDoc 1234: E1MARAM 4711 | E1MAKTM Bolt", output.ToString());
+        Assert.Contains("IDoc 1235: E1MARAM 4712", output.ToString());
     }
 
     [Fact]

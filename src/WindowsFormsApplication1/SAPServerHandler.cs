@@ -14,21 +14,20 @@ namespace WindowsFormsApplication1
         {
             Dictionary<string, List<string>> diclist = new Dictionary<string, List<string>>();
             string docnumbers = string.Empty;
-            IRfcTable ediDC40 = function.GetTable("EDI_DC40");
+            IRfcTable ediDC40 = function.GetTable("IDOC_CONTROL_REC_40");
             foreach (IRfcStructure element in ediDC40)
             {
                 docnumbers = element.GetValue("DOCNUM").ToString();
+                diclist.Add(docnumbers, new List<string>());
             }
 
-            IRfcTable ediDD40 = function.GetTable("EDI_DD40");
-            List<string> listsdata = new List<string>();
+            IRfcTable ediDD40 = function.GetTable("IDOC_DATA_REC_40");
             foreach (IRfcStructure element in ediDD40)
             {
                 string sdata = element.GetValue("SDATA").ToString();
-                listsdata.Add(sdata);
+                diclist[element.GetValue("DOCNUM").ToString()].Add(sdata);
             }
 
-            diclist.Add(docnumbers, listsdata);
             if (IDocEndReceiveCompleteEvent != null)
                 IDocEndReceiveCompleteEvent(diclist);
         }

@@ -58,7 +58,7 @@ namespace WindowsFormsApplication1
             }
             errorMessage += String.Format("Error type: {0}", errorEventData.Error.GetType().Name);
             errorMessage += String.Format("Error message: {0}", errorEventData.Error.Message);
-            if (appError != null)
+            if (appError != null && appError.InnerException != null)
             {
                 errorMessage += String.Format("Inner exception type: {0}", appError.InnerException.GetType().Name);
                 errorMessage += String.Format("Inner exception message: {0}", appError.InnerException.Message);

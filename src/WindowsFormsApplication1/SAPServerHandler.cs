@@ -13,12 +13,12 @@ namespace WindowsFormsApplication1
         public static void IDOC_INBOUND_ASYNCHRONOUS(RfcServerContext context, IRfcFunction function)
         {
             Dictionary<string, List<string>> diclist = new Dictionary<string, List<string>>();
-            string docnumbers = string.Empty;
+            string docnumber = string.Empty;
             IRfcTable ediDC40 = function.GetTable("IDOC_CONTROL_REC_40");
             foreach (IRfcStructure element in ediDC40)
             {
-                docnumbers = element.GetValue("DOCNUM").ToString();
-                diclist.Add(docnumbers, new List<string>());
+                docnumber = element.GetValue("DOCNUM").ToString();
+                diclist.Add(docnumber, new List<string>());
             }
 
             IRfcTable ediDD40 = function.GetTable("IDOC_DATA_REC_40");

@@ -64,8 +64,7 @@ namespace WindowsFormsApplication1
                 errorMessage += String.Format("Inner exception message: {0}", appError.InnerException.Message);
             }
 
-            Exception ex = new Exception(errorMessage);
-            throw ex;
+            throw new Exception(errorMessage);
         }
     }
 }

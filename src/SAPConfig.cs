@@ -9,9 +9,7 @@ public class SAPConfig : IDestinationConfiguration
 
     public RfcConfigParameters GetParameters(string destinationName)
     {
-        RfcConfigParameters parms;
-
-        parms = new RfcConfigParameters();
+        RfcConfigParameters parms = new RfcConfigParameters();
         parms.Add("NAME", "125");
         parms.Add("MSHOST", "172.16.43.41");
         parms.Add("GWHOST", "sapgateway.example");
